@@ -1,0 +1,8 @@
+using System.Collections.Generic;
+
+namespace com.lordevan.Rows
+{
+    public class AddressBookCollection : List<AddressEntry>
+    {
+    }
+}

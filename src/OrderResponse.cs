@@ -1,0 +1,7 @@
+namespace com.lordevan.Rows
+{
+    public class OrderResponse
+    {
+        public long OrderId { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace com.lordevan.Rows
+{
+    public class ServiceType
+    {
+        public long ServiceTypeId { get; set; }
+
+        public string Description { get; set; }
+    }
+}
