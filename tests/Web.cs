@@ -47,7 +47,43 @@ namespace com.lordevan.Rows.Tests
             return Values(answer, name).FirstOrDefault();
         }
 
+        /// <summary>
+        /// Runs SQL on the test database, inside the served application where its settings are.
+        /// </summary>
         public static DataTable Sql(string sql, params object[] parameters)
+        {
+            return _host.Value.Query(sql, parameters);
+        }
+
+        public static string Hash(string text)
+        {
+            return new Utilities().Sha1Hash(text);
+        }
+
+        private static int _lastId = 1000;
+
+        /// <summary>
+        /// A new customer's id.
+        /// </summary>
+        public static int NewCustomer()
+        {
+            int id = System.Threading.Interlocked.Increment(ref _lastId);
+            Sql("INSERT INTO Customers (CustomerId, Name) VALUES (@Id, @Name)", "@Id", id, "@Name", "Customer " + id);
+            return id;
+        }
+
+        /// <summary>
+        /// A new user "user{customer}" of a new customer, with the password "secret".
+        /// </summary>
+        public static string NewUser(out int customer)
+        {
+            customer = NewCustomer();
+            Sql("INSERT INTO InetUsers (UserId, Email, CustomerId, SelectedCustomerId, PasswordHash) VALUES (@UserId, @Email, @CustomerId, @CustomerId, @PasswordHash)",
+                "@UserId", "user" + customer, "@Email", "user" + customer + "@example.com", "@CustomerId", customer, "@PasswordHash", Hash("secret"));
+            return "user" + customer;
+        }
+
+        public DataTable Query(string sql, object[] parameters)
         {
             return new DataAccess().Query(sql, parameters);
         }
