@@ -62,12 +62,17 @@ namespace com.lordevan.Rows.Tests
 
         private static int _lastId = 1000;
 
+        public static int NewId()
+        {
+            return System.Threading.Interlocked.Increment(ref _lastId);
+        }
+
         /// <summary>
         /// A new customer's id.
         /// </summary>
         public static int NewCustomer()
         {
-            int id = System.Threading.Interlocked.Increment(ref _lastId);
+            int id = NewId();
             Sql("INSERT INTO Customers (CustomerId, Name) VALUES (@Id, @Name)", "@Id", id, "@Name", "Customer " + id);
             return id;
         }
