@@ -31,7 +31,6 @@ namespace com.lordevan.Rows
         private void Write(string level, string message, Exception exception)
         {
             Trace.WriteLine(DateTime.Now.ToString("s") + " " + level + " " + message + (exception == null ? "" : Environment.NewLine + exception), typeof(T).Name);
-            Trace.Flush();
         }
     }
 }
