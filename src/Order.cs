@@ -104,8 +104,8 @@ namespace com.lordevan.Rows
             DataRow from = origin.PostalCode();
             DataRow to = destination.PostalCode();
             double latitude1 = Radians(from["Latitude"]), latitude2 = Radians(to["Latitude"]);
-            double longitudes = Radians(to["Longitude"]) - Radians(from["Longitude"]);
-            double a = Math.Pow(Math.Sin((latitude2 - latitude1) / 2), 2) + Math.Cos(latitude1) * Math.Cos(latitude2) * Math.Pow(Math.Sin(longitudes / 2), 2);
+            double longitudeDifference = Radians(to["Longitude"]) - Radians(from["Longitude"]);
+            double a = Math.Pow(Math.Sin((latitude2 - latitude1) / 2), 2) + Math.Cos(latitude1) * Math.Cos(latitude2) * Math.Pow(Math.Sin(longitudeDifference / 2), 2);
             double miles = 3958.8 * 2 * Math.Asin(Math.Sqrt(a));
             return Math.Round(miles, 1).ToString(CultureInfo.InvariantCulture);
         }
