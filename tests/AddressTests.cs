@@ -73,7 +73,7 @@ namespace com.lordevan.Rows.Tests
         public void CustomerAddressBookIsThatOfTheNamedCustomer()
         {
             int granted = Web.NewCustomer();
-            Web.Sql("INSERT INTO InetUserCustomers (UserId, CustomerId) VALUES (@UserId, @CustomerId)", "@UserId", _user, "@CustomerId", granted);
+            Web.Grant(_user, granted);
             string first = Web.Value(Save("", "10001", true), "AddressId");
             Save("", "60601", true);
             Assert.Empty(Book("GetCustomerAddressBook", "customerId", granted.ToString()));

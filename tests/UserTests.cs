@@ -81,7 +81,7 @@ namespace com.lordevan.Rows.Tests
         {
             int granted = Web.NewCustomer();
             Web.NewCustomer();
-            Web.Sql("INSERT INTO InetUserCustomers (UserId, CustomerId) VALUES (@UserId, @CustomerId)", "@UserId", _user, "@CustomerId", granted);
+            Web.Grant(_user, granted);
             Assert.Equal(new[] { _customer.ToString(), granted.ToString() },
                 Web.Values(Web.Form("GetCustomers", "userName", _user, "authenticationToken", Web.Hash("secret")), "CustomerId"));
             Assert.Empty(Web.Values(Web.Form("GetCustomers", "userName", _user, "authenticationToken", "bad"), "CustomerId"));
@@ -92,7 +92,7 @@ namespace com.lordevan.Rows.Tests
         {
             int granted = Web.NewCustomer();
             int other = Web.NewCustomer();
-            Web.Sql("INSERT INTO InetUserCustomers (UserId, CustomerId) VALUES (@UserId, @CustomerId)", "@UserId", _user, "@CustomerId", granted);
+            Web.Grant(_user, granted);
             Func<int, string> set = customer => Web.Value(Web.Form("SetCurrentCustomer", "userName", _user, "authenticationToken", Web.Hash("secret"), "newCustomerId", customer.ToString()), "boolean");
             Func<string> current = () => Web.Value(Web.Form("GetCurrentCustomer", "userName", _user, "authenticationToken", Web.Hash("secret")), "string");
             Assert.Equal("false", set(other));

@@ -55,6 +55,14 @@ namespace com.lordevan.Rows.Tests
             return _host.Value.Query(sql, parameters);
         }
 
+        /// <summary>
+        /// Grants the user another customer.
+        /// </summary>
+        public static void Grant(string user, int customer)
+        {
+            Sql("INSERT INTO InetUserCustomers (UserId, CustomerId) VALUES (@UserId, @CustomerId)", "@UserId", user, "@CustomerId", customer);
+        }
+
         public static string Hash(string text)
         {
             return new Utilities().Sha1Hash(text);
