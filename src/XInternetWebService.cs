@@ -393,10 +393,11 @@ namespace com.lordevan.Rows
                 _order.Manifest1 = order.manifest1;
                 _order.Manifest2 = order.manifest2;
                 _order.Manifest3 = order.manifest3;
-                _order.ReadyTimeFrom = order.readyTimeFrom;
-                _order.ReadyTimeTo = order.readyTimeTo;
-                _order.DueTimeFrom = order.dueTimeFrom;
-                _order.DueTimeTo = order.dueTimeTo;
+                int cityOffset = dataAccess.GetCorrectOffset();
+                _order.ReadyTimeFrom = order.readyTimeFrom.AddMinutes(cityOffset);
+                _order.ReadyTimeTo = order.readyTimeTo.AddMinutes(cityOffset);
+                _order.DueTimeFrom = order.dueTimeFrom.AddMinutes(cityOffset);
+                _order.DueTimeTo = order.dueTimeTo.AddMinutes(cityOffset);
                 _order.BillingGroup = order.billingGroup;
                 _order.ServiceType = (string.IsNullOrEmpty(order.requestServiceType) ? "NULL" : order.requestServiceType);
                 long requestServiceType;
@@ -1003,6 +1004,10 @@ namespace com.lordevan.Rows
             DataTable dataTable;
 
             dataTable = dataAccess.FetchGenericDataTableSP("spGetTimezoneOffsetByPostalCode", "@PostalCode='" + (postalCode ?? "").Replace("'", "''") + "', @PostDate='" + System.DateTime.Now.ToString() + "'", 1, null);
+            if (dataTable.Rows.Count == 0)
+            {
+                throw new SyradexException("The postal code '" + postalCode + "' is unknown.");
+            }
             int cxtorOffset = 0;
             int.TryParse(dataTable.Rows[0]["ServerBias"].ToString(), out cxtorOffset);
             return Convert.ToInt16(dataTable.Rows[0]["ServerOffset"]) + cxtorOffset;

@@ -60,7 +60,16 @@ namespace com.lordevan.Rows.Tests
         [Fact]
         public void PlaceOrderSoapSavesTheOrderAndItsParcels()
         {
-            string orderId = Web.Value(Web.Soap("PlaceOrderSoap", Order()), "OrderId");
+            Web.Sql("UPDATE DispatchConfiguration SET CityGridOffset = 60");
+            string orderId;
+            try
+            {
+                orderId = Web.Value(Web.Soap("PlaceOrderSoap", Order()), "OrderId");
+            }
+            finally
+            {
+                Web.Sql("UPDATE DispatchConfiguration SET CityGridOffset = 0");
+            }
             var order = Web.Sql("SELECT * FROM Orders WHERE OrderId = @OrderId", "@OrderId", orderId).Rows[0];
             Assert.Equal(_customer, Convert.ToInt32(order["CustomerId"]));
             Assert.Equal(_allowed, Convert.ToInt32(order["OrderTypeId"]));
@@ -68,7 +77,7 @@ namespace com.lordevan.Rows.Tests
             Assert.Equal("", order["OriginPlus4"]);
             Assert.Equal("Chicago|Back door|2|15|PO-1|555|True", string.Join("|", order["DestinationCity"], order["DestinationComments"], order["Pieces"],
                 order["Weight"], order["Reference1"], order["RemoteOrderId"], order["NotifyOnDelivery"]));
-            Assert.Equal(new DateTime(2026, 12, 14, 16, 0, 0), order["DueTimeTo"]);
+            Assert.Equal(new DateTime(2026, 12, 14, 10, 0, 0) + "|" + new DateTime(2026, 12, 14, 17, 0, 0), order["ReadyTimeFrom"] + "|" + order["DueTimeTo"]);
             var parcels = Web.Sql("SELECT CustomerParcelId, Height, Weight FROM Parcels WHERE OrderId = @OrderId ORDER BY ParcelId", "@OrderId", orderId);
             Assert.Equal(2, parcels.Rows.Count);
             Assert.Equal("P1|4|5", string.Join("|", parcels.Rows[0].ItemArray));
