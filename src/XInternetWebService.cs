@@ -1008,9 +1008,9 @@ namespace com.lordevan.Rows
             {
                 throw new SyradexException("The postal code '" + postalCode + "' is unknown.");
             }
-            int cxtorOffset = 0;
-            int.TryParse(dataTable.Rows[0]["ServerBias"].ToString(), out cxtorOffset);
-            return Convert.ToInt16(dataTable.Rows[0]["ServerOffset"]) + cxtorOffset;
+            int serverBias = 0;
+            int.TryParse(dataTable.Rows[0]["ServerBias"].ToString(), out serverBias);
+            return Convert.ToInt16(dataTable.Rows[0]["ServerOffset"]) + serverBias;
         }
 
 
