@@ -400,10 +400,10 @@ namespace com.lordevan.Rows
                 _order.DueTimeTo = order.dueTimeTo.AddMinutes(cityOffset);
                 _order.BillingGroup = order.billingGroup;
                 _order.ServiceType = (string.IsNullOrEmpty(order.requestServiceType) ? "NULL" : order.requestServiceType);
-                long requestServiceType;
-                if (!Int64.TryParse(string.IsNullOrEmpty(order.requestOrderType) ? "0" : order.requestOrderType, out requestServiceType))
+                long requestOrderTypeId;
+                if (!Int64.TryParse(string.IsNullOrEmpty(order.requestOrderType) ? "0" : order.requestOrderType, out requestOrderTypeId))
                 {
-                    requestServiceType = dataAccess.LookupOrderTypeTranslation(order.requestOrderType);
+                    requestOrderTypeId = dataAccess.LookupOrderTypeTranslation(order.requestOrderType);
                 }
 
                 _order.RemoteOrderId = order.remoteOrderId;
@@ -438,7 +438,7 @@ namespace com.lordevan.Rows
 
                 #endregion
 
-                rows = _order.PlaceOrderBase(order.userId, order.password, order.encryptedPassword, order.customerId.ToString(), requestServiceType, order.alwayschecktimewindows);
+                rows = _order.PlaceOrderBase(order.userId, order.password, order.encryptedPassword, order.customerId.ToString(), requestOrderTypeId, order.alwayschecktimewindows);
 
                 if (rows.Errors != null)
                     errorReprocessRecords++;
@@ -507,8 +507,8 @@ namespace com.lordevan.Rows
             string authPassword = "";
             bool isEncrypted = true;
             string custId = "";
-            long requestServiceType = 0;
-            bool alwayschecktimevalues = false;
+            long requestOrderTypeId = 0;
+            bool alwaysCheckTimeWindows = false;
             
             try
             {
@@ -538,7 +538,7 @@ namespace com.lordevan.Rows
                 authPassword = utilities.ParseXmlDocument(doc, orderXPath, xmlnsManager, "password", "", true);
                 isEncrypted = Convert.ToBoolean(utilities.ParseXmlDocument(doc, orderXPath, xmlnsManager, "encryptedPassword", "false", true));
                 custId = utilities.ParseXmlDocument(doc, orderXPath, xmlnsManager, "customerId", "0", true);
-                alwayschecktimevalues = Convert.ToBoolean(utilities.ParseXmlDocument(doc, orderXPath, xmlnsManager, "alwayschecktimewindows", "false", false));
+                alwaysCheckTimeWindows = Convert.ToBoolean(utilities.ParseXmlDocument(doc, orderXPath, xmlnsManager, "alwayschecktimewindows", "false", false));
           
 
                 _order.OriginAddress = new AddressEntry();
@@ -614,9 +614,9 @@ namespace com.lordevan.Rows
                 _order.BillingGroup = utilities.ParseXmlDocument(doc, orderXPath, xmlnsManager, "billingGroup", "", false);
                 _order.ServiceType = utilities.ParseXmlDocument(doc, orderXPath, xmlnsManager, "requestServiceType", "NULL", false);
                 string requestOrderType = utilities.ParseXmlDocument(doc, orderXPath, xmlnsManager, "requestOrderType", "0", false);
-                if (!Int64.TryParse(requestOrderType, out requestServiceType))
+                if (!Int64.TryParse(requestOrderType, out requestOrderTypeId))
                 {
-                    requestServiceType = dataAccess.LookupOrderTypeTranslation(requestOrderType);
+                    requestOrderTypeId = dataAccess.LookupOrderTypeTranslation(requestOrderType);
                 }
                 _order.RemoteOrderId = Convert.ToDouble(utilities.ParseXmlDocument(doc, orderXPath, xmlnsManager, "remoteOrderId", "0", true));
                 _order.RemoteWebServiceUri = utilities.ParseXmlDocument(doc, orderXPath, xmlnsManager, "webServiceUri", "", false);
@@ -665,7 +665,7 @@ namespace com.lordevan.Rows
                 #region "Send the Order to the Dispatch class to actually place the order "
 
 
-                rows = _order.PlaceOrderBase(authId, authPassword, isEncrypted, custId, requestServiceType, alwayschecktimevalues);
+                rows = _order.PlaceOrderBase(authId, authPassword, isEncrypted, custId, requestOrderTypeId, alwaysCheckTimeWindows);
                 if (rows.Errors != null)
                     errorReprocessRecords++;
                 else
