@@ -1035,23 +1035,21 @@ namespace com.lordevan.Rows
                 _ErrorLog.LogError( ex.Message );
             }
 
-            EnsendaTransaction t = null;
+            EnsendaTransaction transaction = null;
 
 
-            Exception exc = null;
             try {
-                t = new EnsendaTransaction().Deserialize( xml );
+                transaction = new EnsendaTransaction().Deserialize( xml );
             } catch ( Exception ex ) {
-                exc = ex;
-                exc.Data.Add( "xml", xml );
+                ex.Data.Add( "xml", xml );
                 response = "Error parsing Ensenda XML.";
-                _ErrorLog.LogFatal( response, exc );
-                response = response + Environment.NewLine + exc.Message + Environment.NewLine + exc.StackTrace;
+                _ErrorLog.LogFatal( response, ex );
+                response = response + Environment.NewLine + ex.Message + Environment.NewLine + ex.StackTrace;
             }
 
             try {
                 if ( response == "" ) {
-                    response = new com.lordevan.Rows.EnsendaUtilities().ProcessEnsendaTransactions( t );
+                    response = new com.lordevan.Rows.EnsendaUtilities().ProcessEnsendaTransactions( transaction );
                 }
             } catch ( Exception ex ) {
 
